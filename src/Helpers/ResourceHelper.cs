@@ -1,0 +1,39 @@
+using System;
+using System.IO;
+using System.Windows;
+
+namespace DraleRen.Helpers
+{
+	public class ResourceHelper
+	{
+		/// <summary>
+		/// Returns false when the resource does not exist, and logs and rethrows IO errors.
+		/// File.OpenWrite does not truncate, so writing over a longer existing file leaves its
+		/// trailing bytes.
+		/// </summary>
+		public static bool CopyResource(string resourceName, string file)
+		{
+			bool result = false;
+			try
+			{
+				using (Stream stream = Application.GetResourceStream(new Uri(resourceName, UriKind.Relative))?.Stream)
+				{
+					if (stream != null)
+					{
+						using (Stream stream2 = File.OpenWrite(file))
+						{
+							stream.CopyTo(stream2);
+							result = true;
+						}
+					}
+				}
+				return result;
+			}
+			catch (Exception)
+			{
+				Logger.Log("Failed to copy resource", Logger.LogMessageLevel.Info);
+				throw;
+			}
+		}
+	}
+}
