@@ -4,7 +4,6 @@ using DraleRen.Helpers;
 using DraleRen.Models;
 using DraleRen.Models.Json;
 using DraleRen.Properties;
-using DraleRen.Review;
 using DraleRen.ViewModel.Questionnaire.Robots;
 
 namespace DraleRen.ViewModel.Questionnaire.CNC

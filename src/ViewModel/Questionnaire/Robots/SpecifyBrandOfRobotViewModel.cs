@@ -9,7 +9,6 @@ using DraleRen.Helpers;
 using DraleRen.Models;
 using DraleRen.Models.Json;
 using DraleRen.Properties;
-using DraleRen.Review;
 
 namespace DraleRen.ViewModel.Questionnaire.Robots
 {

@@ -1,0 +1,11 @@
+namespace DraleRen.Infrastructure.MessageBox
+{
+    public enum MessageBoxType
+    {
+        ConfirmationWithYesNo,
+        ConfirmationWithYesNoCancel,
+        Information,
+        Error,
+        Warning
+    }
+}

@@ -1,0 +1,10 @@
+namespace DraleRen.Models
+{
+    public enum InstallationStatus
+    {
+        NotStarted,
+        ModulesInstallation,
+        ModulesInstallationCanceled,
+        InstallationComplete
+    }
+}

@@ -1,0 +1,10 @@
+namespace DraleRen.Models
+{
+    public enum InstallerMode
+    {
+        DefaultInstallation,
+        AutoUpdateDisabled,
+        OfflineInstallation,
+        CreatingDistribution
+    }
+}

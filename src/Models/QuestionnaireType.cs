@@ -1,0 +1,10 @@
+namespace DraleRen.Models
+{
+    public enum QuestionnaireType
+    {
+        CNC,
+        Robots,
+        Both,
+        Skipped
+    }
+}
