@@ -377,7 +377,7 @@ namespace DraleRen.ViewModel
             }
 
             // Copies the current selection into a new list for the installation step.
-            InstallOptions.ModulesToInstall = ModuleList.Where(x => x.NeedInstall).ToList();
+            InstallOptions.ModulesToInstall = ModulesOrderHelper.ChangeOrderForInstallation(ModuleList.Where(x => x.NeedInstall).ToList());
             InstallOptions.IsShortcutNeeded = IsShortcutNeeded;
             InstallOptions.InstallPath = InstallPath;
 
