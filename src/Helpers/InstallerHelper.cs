@@ -378,7 +378,7 @@ public class InstallerHelper
             throw;
         }
 
-        Logger.Log($"Current exe is successfully copied to {InstallOptions.InstallPath}");
+        Logger.Log($"Current exe is successfully copied to {installPath}");
     }
 
     public static void CreateShortcut()
