@@ -14,9 +14,19 @@ namespace DraleRen.Helpers
 		public static bool CopyResource(string resourceName, string file)
 		{
 			bool result = false;
+			Stream resource;
 			try
 			{
-				using (Stream stream = Application.GetResourceStream(new Uri(resourceName, UriKind.Relative))?.Stream)
+				resource = Application.GetResourceStream(new Uri(resourceName, UriKind.Relative))?.Stream;
+			}
+			catch (IOException)
+			{
+				// WPF throws "Cannot locate resource" for a resource that is not there.
+				return false;
+			}
+			try
+			{
+				using (Stream stream = resource)
 				{
 					if (stream != null)
 					{
