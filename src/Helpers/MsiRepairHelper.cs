@@ -336,14 +336,15 @@ namespace DraleRen.Helpers
 		}
 
 		/// <summary>
-		/// Grants full control to every listed SID in a single SetACL call on the same key.
+		/// Grants Administrators, SYSTEM and CREATOR OWNER full control, and app packages and
+		/// Authenticated Users read access, in a single SetACL call on the same key.
 		/// </summary>
 		private static ProcessStartInfo GetProcessStartFixRegistrySection(string registryComponentPath, string fileName)
 		{
 			return new ProcessStartInfo
 			{
 				FileName = fileName,
-				Arguments = "-on \"HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Installer\\UserData\\S-1-5-18\\" + registryComponentPath + "\" -ot reg -actn ace -ace \"n:S-1-5-32-544;p:full\" -ace \"n:S-1-5-18;p:full\" -ace \"n:S-1-15-2-1;p:full\" -ace \"n:S-1-3-0;p:full\" -ace \"n:S-1-5-11;p:full\"",
+				Arguments = "-on \"HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Installer\\UserData\\S-1-5-18\\" + registryComponentPath + "\" -ot reg -actn ace -ace \"n:S-1-5-32-544;p:full\" -ace \"n:S-1-5-18;p:full\" -ace \"n:S-1-15-2-1;p:read\" -ace \"n:S-1-3-0;p:full\" -ace \"n:S-1-5-11;p:read\"",
 				UseShellExecute = false
 			};
 		}
