@@ -216,11 +216,11 @@ namespace DraleRen.Helpers
 			}
 			Logger.Log("Try fix registry 'Could not open key, error 1402',  msiLogFullPath - " + msiLogFullPath, Logger.LogMessageLevel.Info);
 			// Example: "-- Error 1402. Could not open key: UNKNOWN\Components\ABC.  System error
-			// 5." yields "Components\ABC" after the prefix removal and trim below. ".  System
-			// error" must follow the marker, otherwise IndexOf returns -1 and Substring throws.
+			// 5." yields "Components\ABC" after the prefix removal and trim below. Without ".  System
+			// error" after the marker there is no path, and the check below returns.
 			int num = text.LastIndexOf(text2) + text2.Length;
 			int num2 = text.IndexOf(".  System error", num);
-			string text3 = text.Substring(num, num2 - num);
+			string text3 = num2 < 0 ? "" : text.Substring(num, num2 - num);
 			// The path is re-rooted under the fixed Installer UserData key in the argument
 			// builders, so the "UNKNOWN\" prefix has to go.
 			text3 = text3.Replace("UNKNOWN\\", "").Trim();
