@@ -13,8 +13,8 @@ namespace DraleRen.Infrastructure.MessageBox
         /// </summary>
         private static CustomMessageBox _messageBox;
         /// <summary>
-        /// Holds the result of the last button clicked and carries over between calls. It starts as
-        /// No.
+        /// Holds the result of the button clicked. Each Show starts it as No, which a close without a
+        /// button returns.
         /// </summary>
         private static MessageBoxResult _result = MessageBoxResult.No;
 
@@ -71,11 +71,12 @@ namespace DraleRen.Infrastructure.MessageBox
         }
 
         /// <summary>
-        /// Builds a new window on each call. ShowDialog blocks until Button_Click closes it, so
-        /// _result is read only after a choice.
+        /// Builds a new window on each call. ShowDialog blocks until the window is closed, so
+        /// _result is read only after a choice or a close.
         /// </summary>
         public static MessageBoxResult Show(string caption, string text, MessageBoxButton button)
         {
+            _result = MessageBoxResult.No;
             _messageBox = new CustomMessageBox { txtMsg = { Text = text }, MessageTitle = { Text = caption } };
             SetVisibilityOfButtons(button);
             _messageBox.ShowDialog();
