@@ -266,7 +266,7 @@ public class InstallerHelper
                 module.Name
             };
             MsiRepairHelper.DeleteOrphanModulesAsync(orphanModuleList).GetAwaiter().GetResult();
-            StartProcess(module, installPath, msiLogFullPath);
+            exitCode = StartProcess(module, installPath, msiLogFullPath);
         }
 
         if (File.Exists(msiLogFullPath))
@@ -274,6 +274,10 @@ public class InstallerHelper
             Logger.IncludeLogFile(msiLogFullPath, Program.ExtendedLogs);
             File.Delete(msiLogFullPath);
         }
+
+        // 3010: installed, with the restart that /norestart put off.
+        if (exitCode is not (null or 0 or 3010))
+            throw new Exception($"Failed to install module {module.Name}, exit code - {exitCode}");
 
         RegistryHelper.WriteComponentInfo(module, installPath, msiLogFullPath);
     }
