@@ -107,6 +107,7 @@ public class InstallerHelper
         catch (Exception e)
         {
             Logger.Error(e);
+            throw;
         }
 
         Logger.Log("Module names and paths are parsed");
