@@ -118,8 +118,12 @@ namespace DraleRen.ViewModel
 
         private void ChooseCustomManifest(bool isChecked)
         {
-            // Unchecking keeps the manifest picked earlier; only checking opens the dialog.
-            if (!isChecked) return;
+            // Unchecking drops the manifest picked earlier; only checking opens the dialog.
+            if (!isChecked)
+            {
+                _selectedCustomManifest = "";
+                return;
+            }
 
             var executingPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             var fileDialog = new Microsoft.Win32.OpenFileDialog()
