@@ -336,11 +336,12 @@ namespace DraleRen.ViewModel
             {
                 var delta = totalDownloaded;
 
-                DownloadHelper.ProgressChanged += totalBytesDownloaded =>
+                DownloadHelper.ProgressChangedHandler onProgressChanged = totalBytesDownloaded =>
                 {
                     totalDownloaded = delta + totalBytesDownloaded;
                     CurrentProgress = Math.Round(totalDownloaded / (double)totalDownloadSize * 100, 2);
                 };
+                DownloadHelper.ProgressChanged += onProgressChanged;
 
                 if (Program.InstallerMode == InstallerMode.CreatingDistribution)
                 {
@@ -422,6 +423,10 @@ namespace DraleRen.ViewModel
                     Logger.Error(e);
                     _mainViewModel.CurrentViewModel = new FailedToInstallViewModel(_mainViewModel);
                     return false;
+                }
+                finally
+                {
+                    DownloadHelper.ProgressChanged -= onProgressChanged;
                 }
             }
 
