@@ -406,7 +406,7 @@ namespace DraleRen.ViewModel
                         }
                     }
                 }
-                catch (TaskCanceledException e)
+                catch (Exception e) when (e is TaskCanceledException || _cts.IsCancellationRequested)
                 {
                     Logger.Log($"Failed to download module {module.Name}", Logger.LogMessageLevel.Info);
                     Logger.Error(e);
