@@ -131,7 +131,8 @@ namespace DraleRen.ViewModel.Questionnaire.Robots
             if (BrandsList.Any(x => string.Equals(x.Name, brand, StringComparison.CurrentCultureIgnoreCase)))
             {
                 var name = BrandsList.First(x => string.Equals(x.Name, brand, StringComparison.CurrentCultureIgnoreCase)).Name;
-                UpdateSelectedItemsList(name);
+                if (!SelectedItemsList.Contains(name))
+                    UpdateSelectedItemsList(name);
             }
             else
             {
