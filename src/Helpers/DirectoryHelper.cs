@@ -24,82 +24,80 @@ namespace DraleRen.Helpers
 			Logger.Log("Clean programData, appData, startMenu, desktop, installPath folders", Logger.LogMessageLevel.Info);
 			string commonAppData = _fileSystem.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Program.Settings.CompanyName, Program.Settings.ProductName);
 			string appData = _fileSystem.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Program.Settings.CompanyName, Program.Settings.ProductName);
-			string text = _fileSystem.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu), "Programs", Program.Settings.ProductName ?? "");
-			string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+			string startMenu = _fileSystem.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu), "Programs", Program.Settings.ProductName ?? "");
+			string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 			List<string> dirsForClean = new List<string>
 			{
 				installPath,
 				commonAppData,
 				appData,
-				text
+				startMenu
 			};
-			List<string> list = new List<string>
+			List<string> filesForDelete = new List<string>
 			{
 				installPath + "\\Uninstallers\\Remote\\*.exe",
 				commonAppData + "\\stNLC.ini",
 				commonAppData + "\\Languages\\*.lng",
 				appData + "\\Log\\*.log",
 				appData + "\\" + Program.Settings.ProductName + ".dsk",
-				text + "\\*.lnk",
-				Path.Combine(folderPath, Program.Settings.ProductName + ".lnk")
+				startMenu + "\\*.lnk",
+				Path.Combine(desktop, Program.Settings.ProductName + ".lnk")
 			};
-			foreach (string item in list)
+			foreach (string file in filesForDelete)
 			{
 				// Wildcard entries match by substring of the extension, so "*.log" also matches
 				// "a.log.bak".
-				if (item.Contains('*'))
+				if (file.Contains('*'))
 				{
-					string directoryName = _fileSystem.Path.GetDirectoryName(item);
+					string directoryName = _fileSystem.Path.GetDirectoryName(file);
 					if (!_fileSystem.Directory.Exists(directoryName))
 					{
 						continue;
 					}
-					IEnumerable<string> enumerable = from x in _fileSystem.Directory.GetFiles(directoryName)
-						where x.Contains(_fileSystem.Path.GetExtension(item))
+					IEnumerable<string> matchingFiles = from x in _fileSystem.Directory.GetFiles(directoryName)
+						where x.Contains(_fileSystem.Path.GetExtension(file))
 						select x;
+					foreach (string matchingFile in matchingFiles)
 					{
-						foreach (string item2 in enumerable)
+						try
 						{
-							try
-							{
-								_fileSystem.File.Delete(item2);
-							}
-							catch (Exception ex)
-							{
-								Logger.Log("Failed to delete file - " + item2, Logger.LogMessageLevel.Info);
-								Logger.Error(ex);
-							}
+							_fileSystem.File.Delete(matchingFile);
 						}
-						// Wildcard entries never fall through to the exact-path delete.
-						continue;
+						catch (Exception ex)
+						{
+							Logger.Log("Failed to delete file - " + matchingFile, Logger.LogMessageLevel.Info);
+							Logger.Error(ex);
+						}
 					}
+					// Wildcard entries never fall through to the exact-path delete.
+					continue;
 				}
 				try
 				{
 					// A missing file is not an error, but a missing parent directory throws and is
 					// logged.
-					_fileSystem.File.Delete(item);
+					_fileSystem.File.Delete(file);
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					Logger.Log("Failed to delete file - " + item, Logger.LogMessageLevel.Info);
-					Logger.Error(ex2);
+					Logger.Log("Failed to delete file - " + file, Logger.LogMessageLevel.Info);
+					Logger.Error(ex);
 				}
 			}
-			foreach (string item3 in dirsForClean)
+			foreach (string dir in dirsForClean)
 			{
 				try
 				{
-					if (!_fileSystem.Directory.Exists(item3))
+					if (!_fileSystem.Directory.Exists(dir))
 					{
 						continue;
 					}
-					CleanFolder(item3);
+					CleanFolder(dir);
 				}
-				catch (Exception ex3)
+				catch (Exception ex)
 				{
-					Logger.Log("Failed to clean or delete folder - " + item3, Logger.LogMessageLevel.Info);
-					Logger.Error(ex3);
+					Logger.Log("Failed to clean or delete folder - " + dir, Logger.LogMessageLevel.Info);
+					Logger.Error(ex);
 				}
 			}
 			Logger.Log("Folders were successfully cleaned", Logger.LogMessageLevel.Info);
@@ -116,9 +114,9 @@ namespace DraleRen.Helpers
 				return;
 			}
 			string[] directories = _fileSystem.Directory.GetDirectories(folder, "*", SearchOption.AllDirectories);
-			foreach (string folder2 in directories)
+			foreach (string subfolder in directories)
 			{
-				CleanFolder(folder2);
+				CleanFolder(subfolder);
 			}
 			if (IsDirectoryEmpty(folder))
 			{
@@ -128,8 +126,8 @@ namespace DraleRen.Helpers
 
 		public static bool IsDirectoryEmpty(string path)
 		{
-			IEnumerable<string> enumerable = _fileSystem.Directory.EnumerateFileSystemEntries(path);
-			using (IEnumerator<string> enumerator = enumerable.GetEnumerator())
+			IEnumerable<string> entries = _fileSystem.Directory.EnumerateFileSystemEntries(path);
+			using (IEnumerator<string> enumerator = entries.GetEnumerator())
 			{
 				// Stops at the first entry, so the cost does not grow with folder size.
 				return !enumerator.MoveNext();
@@ -146,13 +144,13 @@ namespace DraleRen.Helpers
 			string[] directories = _fileSystem.Directory.GetDirectories(source, "*", SearchOption.AllDirectories);
 			foreach (string path in directories)
 			{
-				string path2 = path.Replace(source, target);
-				_fileSystem.Directory.CreateDirectory(path2);
+				string targetPath = path.Replace(source, target);
+				_fileSystem.Directory.CreateDirectory(targetPath);
 			}
 			string[] files = _fileSystem.Directory.GetFiles(source, "*.*", SearchOption.AllDirectories);
-			foreach (string files2 in files)
+			foreach (string file in files)
 			{
-				_fileSystem.File.Copy(files2, files2.Replace(source, target), overwrite: true);
+				_fileSystem.File.Copy(file, file.Replace(source, target), overwrite: true);
 			}
 		}
 	}
