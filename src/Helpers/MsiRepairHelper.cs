@@ -46,17 +46,17 @@ namespace DraleRen.Helpers
 		private static List<ModuleModel> FilterProductModules(List<string> inputModuleNames, ProductModel product)
 		{
 			Logger.Log("Input source product modules count = " + product.Modules.Count, Logger.LogMessageLevel.Info);
-			List<ModuleModel> list = new List<ModuleModel>();
-			foreach (ModuleModel item in product.Modules)
+			List<ModuleModel> filteredModules = new List<ModuleModel>();
+			foreach (ModuleModel module in product.Modules)
 			{
-				string text = item.Name.ToLower();
-				if (inputModuleNames.Contains(text, StringComparer.OrdinalIgnoreCase))
+				string moduleName = module.Name.ToLower();
+				if (inputModuleNames.Contains(moduleName, StringComparer.OrdinalIgnoreCase))
 				{
-					list.Add(item);
+					filteredModules.Add(module);
 				}
 			}
-			Logger.Log("Output source product (filtered by input modules) count = " + list.Count, Logger.LogMessageLevel.Info);
-			return list;
+			Logger.Log("Output source product (filtered by input modules) count = " + filteredModules.Count, Logger.LogMessageLevel.Info);
+			return filteredModules;
 		}
 
 		/// <summary>
@@ -104,10 +104,10 @@ namespace DraleRen.Helpers
 		/// </summary>
 		private static void DeleteOrphanModules(ProductModel product)
 		{
-			string text = "MsiZap.exe";
-			string resourceName = "Resources\\Files\\MsiRepair\\" + text;
-			string text2 = Path.Combine(Path.GetTempPath(), text);
-			if (!ResourceHelper.CopyResource(resourceName, text2))
+			string msiZapFileName = "MsiZap.exe";
+			string resourceName = "Resources\\Files\\MsiRepair\\" + msiZapFileName;
+			string msiZapPath = Path.Combine(Path.GetTempPath(), msiZapFileName);
+			if (!ResourceHelper.CopyResource(resourceName, msiZapPath))
 			{
 				Logger.Log("Can't copy resource " + resourceName, Logger.LogMessageLevel.Info);
 				return;
@@ -120,10 +120,10 @@ namespace DraleRen.Helpers
 					Logger.Log("Module product code is null or empty - " + module.ProductCode, Logger.LogMessageLevel.Info);
 					continue;
 				}
-				ProcessStartInfo processStartForDeleteOrphanModule = GetProcessStartForDeleteOrphanModule(module, text2);
+				ProcessStartInfo processStartForDeleteOrphanModule = GetProcessStartForDeleteOrphanModule(module, msiZapPath);
 				// Stays 0 if the start throws, so the failure log then shows 0 rather than a real
 				// exit code.
-				int num = 0;
+				int exitCode = 0;
 				if (string.IsNullOrEmpty(processStartForDeleteOrphanModule.FileName))
 				{
 					Logger.Log("Process name is empty, args:\nFilename - " + processStartForDeleteOrphanModule.FileName + "\nArguments - " + processStartForDeleteOrphanModule.Arguments + "\n" + $"UseShellExecute - {processStartForDeleteOrphanModule.UseShellExecute}", Logger.LogMessageLevel.Info);
@@ -134,23 +134,23 @@ namespace DraleRen.Helpers
 					using (Process process = Process.Start(processStartForDeleteOrphanModule))
 					{
 						process?.WaitForExit();
-						num = process.ExitCode;
+						exitCode = process.ExitCode;
 					}
 				}
 				catch (Exception)
 				{
-					Logger.Log($"Failed to delete possible orphan {module.Name}, exit code - {num}, args:\n" + "Filename - " + processStartForDeleteOrphanModule.FileName + "\nArguments - " + processStartForDeleteOrphanModule.Arguments + "\n" + $"UseShellExecute - {processStartForDeleteOrphanModule.UseShellExecute}", Logger.LogMessageLevel.Info);
+					Logger.Log($"Failed to delete possible orphan {module.Name}, exit code - {exitCode}, args:\n" + "Filename - " + processStartForDeleteOrphanModule.FileName + "\nArguments - " + processStartForDeleteOrphanModule.Arguments + "\n" + $"UseShellExecute - {processStartForDeleteOrphanModule.UseShellExecute}", Logger.LogMessageLevel.Info);
 					throw;
 				}
-				Logger.Log($"Process is finished, exit code - {num}", Logger.LogMessageLevel.Info);
+				Logger.Log($"Process is finished, exit code - {exitCode}", Logger.LogMessageLevel.Info);
 			}
 			try
 			{
-				File.Delete(text2);
+				File.Delete(msiZapPath);
 			}
 			catch (Exception)
 			{
-				Logger.Log("Can't delete - " + text2, Logger.LogMessageLevel.Info);
+				Logger.Log("Can't delete - " + msiZapPath, Logger.LogMessageLevel.Info);
 			}
 		}
 
@@ -172,22 +172,22 @@ namespace DraleRen.Helpers
 		public static bool IsRegistryOpenKeyError(string msiLogFullPath)
 		{
 			bool result = false;
-			string text;
+			string msiLog;
 			try
 			{
-				text = File.ReadAllText(msiLogFullPath);
+				msiLog = File.ReadAllText(msiLogFullPath);
 			}
 			catch (Exception ex)
 			{
-				text = "FAILED TO READ " + msiLogFullPath + ": " + ex.Message;
+				msiLog = "FAILED TO READ " + msiLogFullPath + ": " + ex.Message;
 			}
-			if (text.StartsWith("FAILED TO READ "))
+			if (msiLog.StartsWith("FAILED TO READ "))
 			{
 				Logger.Log("Msi log file not readable, path - " + msiLogFullPath, Logger.LogMessageLevel.Info);
 				return result;
 			}
-			string value = "-- Error 1402. Could not open key:";
-			if (text.Contains(value))
+			string errorMarker = "-- Error 1402. Could not open key:";
+			if (msiLog.Contains(errorMarker))
 			{
 				result = true;
 			}
@@ -200,17 +200,17 @@ namespace DraleRen.Helpers
 		/// </summary>
 		public static void FixRegistry(string msiLogFullPath)
 		{
-			string text;
+			string msiLog;
 			try
 			{
-				text = File.ReadAllText(msiLogFullPath);
+				msiLog = File.ReadAllText(msiLogFullPath);
 			}
 			catch (Exception)
 			{
-				text = "";
+				msiLog = "";
 			}
-			string text2 = "-- Error 1402. Could not open key:";
-			if (string.IsNullOrEmpty(text) || !text.Contains(text2))
+			string errorMarker = "-- Error 1402. Could not open key:";
+			if (string.IsNullOrEmpty(msiLog) || !msiLog.Contains(errorMarker))
 			{
 				return;
 			}
@@ -218,21 +218,21 @@ namespace DraleRen.Helpers
 			// Example: "-- Error 1402. Could not open key: UNKNOWN\Components\ABC.  System error
 			// 5." yields "Components\ABC" after the prefix removal and trim below. Without ".  System
 			// error" after the marker there is no path, and the check below returns.
-			int num = text.LastIndexOf(text2) + text2.Length;
-			int num2 = text.IndexOf(".  System error", num);
-			string text3 = num2 < 0 ? "" : text.Substring(num, num2 - num);
+			int pathStart = msiLog.LastIndexOf(errorMarker) + errorMarker.Length;
+			int pathEnd = msiLog.IndexOf(".  System error", pathStart);
+			string registryComponentPath = pathEnd < 0 ? "" : msiLog.Substring(pathStart, pathEnd - pathStart);
 			// The path is re-rooted under the fixed Installer UserData key in the argument
 			// builders, so the "UNKNOWN\" prefix has to go.
-			text3 = text3.Replace("UNKNOWN\\", "").Trim();
-			if (string.IsNullOrEmpty(text3))
+			registryComponentPath = registryComponentPath.Replace("UNKNOWN\\", "").Trim();
+			if (string.IsNullOrEmpty(registryComponentPath))
 			{
 				Logger.Log("Can't find registry component path in msi log", Logger.LogMessageLevel.Info);
 				return;
 			}
-			string text4 = "SetACL.exe";
-			string resourceName = "Resources\\Files\\MsiRepair\\" + text4;
-			string text5 = Path.Combine(Path.GetTempPath(), "SetACL.exe" + text4);
-			if (!ResourceHelper.CopyResource(resourceName, text5))
+			string setAclFileName = "SetACL.exe";
+			string resourceName = "Resources\\Files\\MsiRepair\\" + setAclFileName;
+			string setAclPath = Path.Combine(Path.GetTempPath(), "SetACL.exe" + setAclFileName);
+			if (!ResourceHelper.CopyResource(resourceName, setAclPath))
 			{
 				Logger.Log("Can't copy resource " + resourceName, Logger.LogMessageLevel.Info);
 				return;
@@ -240,37 +240,37 @@ namespace DraleRen.Helpers
 			Logger.Log("Start: Fix 'Could not open key, error 1402'", Logger.LogMessageLevel.Info);
 			// Ownership comes first, because the owner can rewrite a key's ACL even when its
 			// current entries deny access.
-			int num3 = SetSectionAdminRights(text3, text5);
-			if (num3 != 0)
+			int firstAttemptExitCode = SetSectionAdminRights(registryComponentPath, setAclPath);
+			if (firstAttemptExitCode != 0)
 			{
-				Logger.Log($"Attempt 1: Can't set admin rights, exit code - {num3}", Logger.LogMessageLevel.Info);
+				Logger.Log($"Attempt 1: Can't set admin rights, exit code - {firstAttemptExitCode}", Logger.LogMessageLevel.Info);
 				return;
 			}
-			num3 = FixRegistrySection(text3, text5);
-			if (num3 != 0)
+			firstAttemptExitCode = FixRegistrySection(registryComponentPath, setAclPath);
+			if (firstAttemptExitCode != 0)
 			{
-				Logger.Log($"Attempt 1: Can't fix registry section, exit code - {num3}", Logger.LogMessageLevel.Info);
+				Logger.Log($"Attempt 1: Can't fix registry section, exit code - {firstAttemptExitCode}", Logger.LogMessageLevel.Info);
 				return;
 			}
 			// Second round: its failures are only logged and do not skip the cleanup below.
-			int num4 = SetSectionAdminRights(text3, text5);
-			if (num4 != 0)
+			int secondAttemptExitCode = SetSectionAdminRights(registryComponentPath, setAclPath);
+			if (secondAttemptExitCode != 0)
 			{
-				Logger.Log($"Attempt 2: Can't set admin rights, exit code - {num4}", Logger.LogMessageLevel.Info);
+				Logger.Log($"Attempt 2: Can't set admin rights, exit code - {secondAttemptExitCode}", Logger.LogMessageLevel.Info);
 			}
-			num4 = FixRegistrySection(text3, text5);
-			if (num4 != 0)
+			secondAttemptExitCode = FixRegistrySection(registryComponentPath, setAclPath);
+			if (secondAttemptExitCode != 0)
 			{
-				Logger.Log($"Attempt 2: Can't fix registry section, exit code - {num4}", Logger.LogMessageLevel.Info);
+				Logger.Log($"Attempt 2: Can't fix registry section, exit code - {secondAttemptExitCode}", Logger.LogMessageLevel.Info);
 			}
 			Logger.Log("Success! Fixed 'Could not open key, error 1402',  msiLogFullPath - " + msiLogFullPath, Logger.LogMessageLevel.Info);
 			try
 			{
-				File.Delete(text5);
+				File.Delete(setAclPath);
 			}
 			catch (Exception)
 			{
-				Logger.Log("Can't delete - " + text5, Logger.LogMessageLevel.Info);
+				Logger.Log("Can't delete - " + setAclPath, Logger.LogMessageLevel.Info);
 			}
 		}
 

@@ -30,9 +30,9 @@ namespace DraleRen.Helpers
 				{
 					if (stream != null)
 					{
-						using (Stream stream2 = File.OpenWrite(file))
+						using (Stream fileStream = File.OpenWrite(file))
 						{
-							stream.CopyTo(stream2);
+							stream.CopyTo(fileStream);
 							result = true;
 						}
 					}
