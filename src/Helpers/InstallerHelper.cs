@@ -259,7 +259,7 @@ public class InstallerHelper
         var msiLogFullPath = Path.GetTempPath() + "msi_log_" + module.Name + ".txt";
         var exitCode = StartProcess(module, installPath, msiLogFullPath);
 
-        if (exitCode == 1603 && MsiRepairHelper.IsRegistryOpenKeyError(msiLogFullPath))
+        if (exitCode == MsiRepairHelper.ERROR_INSTALL_FAILURE_EXIT_CODE && MsiRepairHelper.IsRegistryOpenKeyError(msiLogFullPath))
         {
             MsiRepairHelper.FixRegistry(msiLogFullPath);
             var orphanModuleList = new List<string>
