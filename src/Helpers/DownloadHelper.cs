@@ -18,8 +18,8 @@ namespace DraleRen.Helpers
 	{
 		public delegate void ProgressChangedHandler(long totalBytesDownloaded);
 
-			private static IFileSystem _fileSystem = new FileSystem();
-	private static HttpClient _httpClient = HttpClientSingleton.GetClient();
+		private static IFileSystem _fileSystem = new FileSystem();
+		private static HttpClient _httpClient = HttpClientSingleton.GetClient();
 
 		/// <summary>
 		/// Static, so every subscriber sees progress from every download. The value is cumulative
@@ -34,9 +34,9 @@ namespace DraleRen.Helpers
 		{
 			try
 			{
-				HttpResponseMessage result = _httpClient.GetAsync(url).Result;
-				string result2 = result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
-				_fileSystem.File.WriteAllText(filePath, result2);
+				HttpResponseMessage response = _httpClient.GetAsync(url).Result;
+				string content = response.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
+				_fileSystem.File.WriteAllText(filePath, content);
 			}
 			catch (Exception ex)
 			{
@@ -71,12 +71,12 @@ namespace DraleRen.Helpers
 							// absorbed here so logging never fails the download.
 							try
 							{
-								object privateField = GetPrivateField(response.Content, "content");
-								object basePrivateField = GetBasePrivateField(privateField, "innerStream");
-								object privateProperty = GetPrivateProperty(basePrivateField, "Connection");
-								object privateProperty2 = GetPrivateProperty(privateProperty, "NetworkStream");
-								object privateField2 = GetPrivateField(privateProperty2, "m_Worker");
-								SslProtocols? sslProtocols = (SslProtocols?)GetPrivateProperty(privateField2, "SslProtocol");
+								object responseStream = GetPrivateField(response.Content, "content");
+								object innerStream = GetBasePrivateField(responseStream, "innerStream");
+								object connection = GetPrivateProperty(innerStream, "Connection");
+								object networkStream = GetPrivateProperty(connection, "NetworkStream");
+								object worker = GetPrivateField(networkStream, "m_Worker");
+								SslProtocols? sslProtocols = (SslProtocols?)GetPrivateProperty(worker, "SslProtocol");
 								Logger.Log((!sslProtocols.HasValue) ? "httpresponse security protocol - null" : $"httpresponse security protocol - {sslProtocols}", Logger.LogMessageLevel.Info);
 							}
 							catch (Exception)
@@ -154,7 +154,7 @@ namespace DraleRen.Helpers
 
 		private static void TriggerProgressChanged(long totalBytesRead)
 		{
-			DownloadHelper.ProgressChanged?.Invoke(totalBytesRead);
+			ProgressChanged?.Invoke(totalBytesRead);
 		}
 
 		/// <summary>
@@ -185,7 +185,7 @@ namespace DraleRen.Helpers
 		public static void SetUpForTests(IFileSystem fileSystem, HttpMessageHandler httpMessageHandler)
 		{
 			_fileSystem = fileSystem;
-			_httpClient = ((httpMessageHandler == null) ? HttpClientSingleton.GetClient() : new HttpClient(httpMessageHandler));
+			_httpClient = httpMessageHandler == null ? HttpClientSingleton.GetClient() : new HttpClient(httpMessageHandler);
 		}
 	}
 }
