@@ -167,12 +167,9 @@ namespace DraleRen.Helpers
             {
                 Logger.Log("Delete registry tree for ProtocolName: " + appProtocolName, Logger.LogMessageLevel.Info);
 
-                var isSuccess = false;
-
                 Registry.ClassesRoot.DeleteSubKeyTree(appProtocolName);
-                isSuccess = true;
 
-                return isSuccess;
+                return true;
             }
             catch (Exception ex)
             {

@@ -18,14 +18,10 @@ namespace DraleRen.Helpers
         /// </summary>
         public static string GetHash(string filePath)
         {
-
-            string tempFileName = filePath;
-
-
             var sb = new StringBuilder();
 
             using (MD5 md5 = MD5.Create())
-            using (FileStream fileStream = File.OpenRead(tempFileName))
+            using (FileStream fileStream = File.OpenRead(filePath))
                 foreach (byte b in md5.ComputeHash(fileStream))
                     sb.Append(b.ToString("x2").ToLower());
 

@@ -48,7 +48,7 @@ namespace DraleRen.Infrastructure
             {
                 // Inner radius is the outer corner minus half the left border, clamped at 0. For
                 // example, corner 10 with border 4 gives 8. TopLeft is used for all four corners.
-                double radiusY = _clipRect.RadiusY = _clipRect.RadiusX = Math.Max(0, CornerRadius.TopLeft - BorderThickness.Left * .5);
+                _clipRect.RadiusY = _clipRect.RadiusX = Math.Max(0, CornerRadius.TopLeft - BorderThickness.Left * .5);
                 _clipRect.Rect = new Rect(Child.RenderSize);
 
                 child.Clip = _clipRect;
