@@ -51,19 +51,19 @@ namespace DraleRen.Utils
 
             try
             {
-                var usersSecurityIdentifier = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+                var everyoneSecurityIdentifier = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
 
                 var rule = new FileSystemAccessRule(
-                    usersSecurityIdentifier,
+                    everyoneSecurityIdentifier,
                     FileSystemRights.FullControl,
                     InheritanceFlags.None,
                     PropagationFlags.NoPropagateInherit,
                     AccessControlType.Allow);
 
                 var directoryInfo = _fileSystem.DirectoryInfo.FromDirectoryName(path);
-                var ds = directoryInfo.GetAccessControl(AccessControlSections.Access);
+                var directorySecurity = directoryInfo.GetAccessControl(AccessControlSections.Access);
 
-                ds.ModifyAccessRule(AccessControlModification.Set, rule, out bool bModified);
+                directorySecurity.ModifyAccessRule(AccessControlModification.Set, rule, out bool bModified);
 
                 if (bModified == false)
                 {
@@ -71,20 +71,20 @@ namespace DraleRen.Utils
                 }
 
                 var inheritRule = new FileSystemAccessRule(
-                    usersSecurityIdentifier,
+                    everyoneSecurityIdentifier,
                     FileSystemRights.FullControl,
                     InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                     PropagationFlags.InheritOnly,
                     AccessControlType.Allow);
 
-                ds.ModifyAccessRule(AccessControlModification.Add, inheritRule, out bool result);
+                directorySecurity.ModifyAccessRule(AccessControlModification.Add, inheritRule, out bool isInheritRuleAdded);
 
-                if (result == false)
+                if (isInheritRuleAdded == false)
                 {
                     Logger.Log("Failed to give full-control permission inheritance to all users for " + path, Logger.LogMessageLevel.Info);
                 }
 
-                directoryInfo.SetAccessControl(ds);
+                directoryInfo.SetAccessControl(directorySecurity);
             }
             catch (Exception ex)
             {
