@@ -90,14 +90,14 @@ namespace DraleRen
             {
                 // Strips quotes anywhere in the argument, e.g. "/D=\"C:\My App\"" becomes /D=C:\My
                 // App.
-                var temp = param.Replace("\"", "").Trim();
+                var argument = param.Replace("\"", "").Trim();
 
                 // Case-sensitive substring match in an else-if chain, so an argument is handled by
                 // the first option it contains. A manifest that is missing or not a .install file
                 // is logged nowhere and left empty.
-                if (temp.Contains("/manifest="))
+                if (argument.Contains("/manifest="))
                 {
-                    var path = temp.Replace("/manifest=", "");
+                    var path = argument.Replace("/manifest=", "");
                     
                     if (File.Exists(path) && Path.GetExtension(path).ToLower().Equals(".install"))
                     {
@@ -105,31 +105,31 @@ namespace DraleRen
                         Logger.Log($"Found custom manifest: {_customManifestPath}", Logger.LogMessageLevel.Info);
                     }
                         
-                } else if (temp.ToLower().Equals("/s"))
+                } else if (argument.ToLower().Equals("/s"))
                 {
                     _isSilentInstall = true;
                     Logger.Log($"Check silent install: {_isSilentInstall}", Logger.LogMessageLevel.Info);
                 }
-                else if (temp.Contains("/D="))
+                else if (argument.Contains("/D="))
                 {
                     // Replace removes every occurrence, e.g. /D=C:\Prog gives C:\Prog; an empty
                     // value leaves the folder empty.
-                    _installationPath = temp.Replace("/D=", "");
+                    _installationPath = argument.Replace("/D=", "");
                     Logger.Log($"Installation Folder: {_installationPath}", Logger.LogMessageLevel.Info);
                 }
-                else if (temp.Contains("NoUpdate"))
+                else if (argument.Contains("NoUpdate"))
                 {
                     InstallerMode = InstallerMode.AutoUpdateDisabled;
                     Logger.Log($"Auto update is disabled", Logger.LogMessageLevel.Info);
                 }
-                else if (temp.Contains("/verbose"))
+                else if (argument.Contains("/verbose"))
                 {
                     ExtendedLogs = true;
                     Logger.Log($"ExtendedLogs: true", Logger.LogMessageLevel.Info);
                 }
-                else if (temp.Contains("/ld="))
+                else if (argument.Contains("/ld="))
                 {
-                    LicenseDirectory = temp.Replace("/ld=", "");
+                    LicenseDirectory = argument.Replace("/ld=", "");
                     Logger.Log($"Directory with *.stj: {LicenseDirectory}", Logger.LogMessageLevel.Info);
                 }
                 else

@@ -100,8 +100,8 @@ namespace DraleRen.ViewModel.Questionnaire
                     Answers = answerStore.Answers
                 }
             };
-            using (var f = File.CreateText(path))
-                f.Write(JsonConvert.SerializeObject(model, Newtonsoft.Json.Formatting.Indented));
+            using (var writer = File.CreateText(path))
+                writer.Write(JsonConvert.SerializeObject(model, Newtonsoft.Json.Formatting.Indented));
 
             var viewModel = new WhatsNewViewModel(navigationStore);
             viewModel.ChangeTextOfSurveyPanel();
