@@ -344,7 +344,7 @@ namespace DraleRen.ViewModel
             for (int i = installPathArray.Length; i > 1 ; i--)
             {
                 var formattedPath = string.Join("\\", installPathArray.Take(i));
-                if (Directory.Exists(string.Join("\\", installPathArray.Take(i))))
+                if (Directory.Exists(formattedPath))
                 {
                     fileDialogInitialDirectory = formattedPath;
                     break;

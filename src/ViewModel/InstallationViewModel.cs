@@ -260,7 +260,7 @@ namespace DraleRen.ViewModel
 
                         if (InstallOptions.IsShortcutNeeded)
                         {
-                            await System.Threading.Tasks.Task.Run(InstallerHelper.CreateShortcut);
+                            await Task.Run(InstallerHelper.CreateShortcut);
                         }
 
                         LaunchProtocolRegistryHelper.CreateOrUpdateLauncherProtocols();
@@ -397,7 +397,7 @@ namespace DraleRen.ViewModel
                                     }
 
                                     Application.Current.Dispatcher.Invoke(
-                                        (Action)(() => Application.Current.Shutdown()));
+                                        () => Application.Current.Shutdown());
                                     return false;
                                 }
 
